@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using RalmeVik;
@@ -91,28 +90,32 @@ namespace RalmeVik.Tests
     }
 
 
+    // mono-service handles SIGTERM once OnStart has returned: the signal's bit (15) in the process's caught mask.
+    static bool CatchesSigterm(int pid)
+    {
+      string mask = File.ReadAllLines("/proc/" + pid + "/status").First(line => line.StartsWith("SigCgt:"));
+      return (Convert.ToUInt64(mask.Substring(7).Trim(), 16) & (1UL << 14)) != 0;
+    }
+
     [Fact]
     public void ServiceStartsAndStopsUnderMonoService()
     {
       NewHome("");
       ProcessStartInfo info = StartInfo("mono-service", "--no-daemon -l:" + Path.Combine(_home, "service.lock") + " RalmeVik.exe");
       info.RedirectStandardError = true;
-      StringBuilder states = new StringBuilder();
+      string states;
       using (Process service = Process.Start(info))
       {
-        service.ErrorDataReceived += (sender, e) => { lock (states) states.AppendLine(e.Data); };
-        service.BeginErrorReadLine();
-        for (int i = 0; i < 300 && !states.ToString().Contains("SERVICE_RUNNING"); i++)
+        for (int i = 0; i < 300 && !CatchesSigterm(service.Id); i++)
         {
           Thread.Sleep(100);
         }
         Run("kill", "-TERM " + service.Id);
-        Assert.True(service.WaitForExit(30000));
+        states = service.StandardError.ReadToEnd();
         service.WaitForExit();
       }
-      string[] reported = states.ToString().Split('\n').Where(line => line.StartsWith("SetServiceStatus")).ToArray();
-      Assert.Equal(new[] { "SERVICE_START_PENDING", "SERVICE_RUNNING", "SERVICE_STOP_PENDING", "SERVICE_STOPPED" },
-                   reported.Select(line => line.Substring("SetServiceStatus: ".Length).Trim()));
+      Assert.Equal("SetServiceStatus: SERVICE_START_PENDING\nSetServiceStatus: SERVICE_RUNNING\n" +
+                   "SetServiceStatus: SERVICE_STOP_PENDING\nSetServiceStatus: SERVICE_STOPPED\n", states);
     }
 
     [Fact]
