@@ -89,7 +89,6 @@ namespace RalmeVik.Tests
       }
     }
 
-
     // mono-service handles SIGTERM once OnStart has returned: the signal's bit (15) in the process's caught mask.
     static bool CatchesSigterm(int pid)
     {
