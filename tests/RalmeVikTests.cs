@@ -181,6 +181,12 @@ namespace RalmeVik.Tests
 
       Assert.Equal(1, Count(Cycle(), "MqHRITActionExec.ExecuteActions"));
       Assert.Equal(1, Runs(marker));
+
+      // Without MqSWDisc.exe its error is logged and the later steps still run.
+      NewHome(Task(4, "<Interval>60</Interval>") + Task(5, "<Interval>60</Interval>"));
+      string log = Cycle();
+      Assert.Contains("MqHRITActionExec.ExecuteActions", log);
+      Assert.Contains("End RalmeVik.ExecuteAll", log);
     }
 
     [Fact]

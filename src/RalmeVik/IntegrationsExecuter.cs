@@ -5,6 +5,7 @@ using MqCenCore;
 using MqCenUtilsNET;
 using MqUtilsNET;
 using System.IO;
+using System.Configuration;
 using RecordImporter;
 
 namespace RalmeVik
@@ -61,7 +62,7 @@ namespace RalmeVik
                 //Open a user session to check.
                 if (lSession.OpenTrustedSession(lInfo.User,
                     lInfo.CenSessionFile,
-                    "TRUSTED_SESSION_KEY_PLACEHOLDER"))
+                    ConfigurationManager.AppSettings["TrustedSessionKey"]))
                 {
                     //Check if we are reading from SCCM settings.
                     bool lSaveAndImportSCCM = 1 == MqCenUtils.IfNullL(

@@ -4,6 +4,7 @@ using MqUtilsNET;
 using RecordImporter;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using VNDBUtils;
 
 namespace RalmeVik
@@ -26,7 +27,7 @@ namespace RalmeVik
           VNLogonInfoFile servieLogonFile = new VNLogonInfoFile(VNLogonInfoFile.GetServiceLogonInfoFile());
           if (session.OpenTrustedSession(servieLogonFile.User,
                                          servieLogonFile.CenSessionFile,
-                                         "<TRUSTED_SESSION_KEY>"))
+                                         ConfigurationManager.AppSettings["TrustedSessionKey"]))
           {
             RemoveExpiredLogonTokens(session); //no se ha hecho ningun call cuando el servicio inica, hay que inicializar el cache
             
@@ -95,18 +96,25 @@ namespace RalmeVik
 
     private void RefreshOauth2Token(MqCensusSessionCore session)
     {
-      SQLStatementBuilder stBuilder = new SQLStatementBuilder();
-      stBuilder.AddCondition_IsNotNull(ConfigurationItem.DtsFields.RefreshToken);
-
-      VNProject configProj = session.Projects.Get(VNProject.ProjTemplate.rbusvr_SysConfig);
-      int[] ids = configProj.Records.GetIDs(stBuilder);
-
-      if (ids != null && ids.Length > 0)
+      try
       {
-        foreach (int confItemID in ids)
-        { 
-          Oauth2 oauth2 = new Oauth2(confItemID, session);
+        SQLStatementBuilder stBuilder = new SQLStatementBuilder();
+        stBuilder.AddCondition_IsNotNull(ConfigurationItem.DtsFields.RefreshToken);
+
+        VNProject configProj = session.Projects.Get(VNProject.ProjTemplate.rbusvr_SysConfig);
+        int[] ids = configProj.Records.GetIDs(stBuilder);
+
+        if (ids != null && ids.Length > 0)
+        {
+          foreach (int confItemID in ids)
+          { 
+            Oauth2 oauth2 = new Oauth2(confItemID, session);
+          }
         }
+      }
+      catch (Exception ex)
+      {
+        MqEventLog.LogError(ex);
       }
     }
 
@@ -242,22 +250,29 @@ namespace RalmeVik
 
     private void AssetsMaintenance(MqCensusSessionCore session)
     {
-      AssetMaintenance assetMaint = new AssetMaintenance(session);
-      assetMaint.SetAssetTypeCost();
-
-      ReconcileInstallations(session);
-
-      //update warranty info
-      WarrantyInfoUpdater warInfoUp = new WarrantyInfoUpdater(session.Projects.Get(VNProject.ProjTemplate.AssetTypes_PROJ));
-      warInfoUp.Update();
-
-      //calculate Depreciation
-      ScheduledTask schedTask = session.Settings.GetScheduledTask(ConfigurationItem.RecordIDs.DEPRECIATION_CALCULATOR_ID);
-      if (schedTask.IsTimeToRun())
+      try
       {
-        DepreciationCalculator DepreciationCalculator = new DepreciationCalculator(session);
-        DepreciationCalculator.Calculate();
-        schedTask.FinishRun();
+        AssetMaintenance assetMaint = new AssetMaintenance(session);
+        assetMaint.SetAssetTypeCost();
+
+        ReconcileInstallations(session);
+
+        //update warranty info
+        WarrantyInfoUpdater warInfoUp = new WarrantyInfoUpdater(session.Projects.Get(VNProject.ProjTemplate.AssetTypes_PROJ));
+        warInfoUp.Update();
+
+        //calculate Depreciation
+        ScheduledTask schedTask = session.Settings.GetScheduledTask(ConfigurationItem.RecordIDs.DEPRECIATION_CALCULATOR_ID);
+        if (schedTask.IsTimeToRun())
+        {
+          DepreciationCalculator DepreciationCalculator = new DepreciationCalculator(session);
+          DepreciationCalculator.Calculate();
+          schedTask.FinishRun();
+        }
+      }
+      catch (Exception ex)
+      {
+        MqEventLog.LogError(ex);
       }
     }
 
@@ -297,32 +312,55 @@ namespace RalmeVik
 
     private bool ExecuteSWDisc(MqCensusSessionCore session)
     {
-      MqEventLog.LogInformation("ServiceTasksExecuter.ExecuteSWDisc, Launching executeable.", MqEventLog.EventLogLevel.RegLevel_1);
-      string exeFile = System.IO.Path.Combine(VIZORInstallationPaths.CommonFilesMQFolder(), "MqSWDisc.exe");
-      VNProcess vnProcess = new VNProcess();
-      vnProcess.RunCommand(exeFile, "", false, true, 0);
+      try
+      {
+        MqEventLog.LogInformation("ServiceTasksExecuter.ExecuteSWDisc, Launching executeable.", MqEventLog.EventLogLevel.RegLevel_1);
+        string exeFile = System.IO.Path.Combine(VIZORInstallationPaths.CommonFilesMQFolder(), "MqSWDisc.exe");
+        VNProcess vnProcess = new VNProcess();
+        vnProcess.RunCommand(exeFile, "", false, true, 0);
       
-      return true;
+        return true;
+      }
+      catch (Exception ex)
+      {
+        MqEventLog.LogError(ex);
+        return false;
+      }
     }
 
 
     private bool ExecuteActions(MqCensusSessionCore session)
     {
-      MqEventLog.LogInformation("ServiceTasksExecuter.ExecuteActions, Starting.", MqEventLog.EventLogLevel.RegLevel_1);
-      MqHRITActionExec.MqHRITActionExec mqHritCore = new MqHRITActionExec.MqHRITActionExec();
-      mqHritCore.ExecuteActions(session);
+      try
+      {
+        MqEventLog.LogInformation("ServiceTasksExecuter.ExecuteActions, Starting.", MqEventLog.EventLogLevel.RegLevel_1);
+        MqHRITActionExec.MqHRITActionExec mqHritCore = new MqHRITActionExec.MqHRITActionExec();
+        mqHritCore.ExecuteActions(session);
 
-      return true;
+        return true;
+      }
+      catch (Exception ex)
+      {
+        MqEventLog.LogError(ex);
+        return false;
+      }
     }
 
     private void RemoveSampleData(MqCensusSessionCore session)
     {
-      ScheduledTask schedTask = session.Settings.GetScheduledTask(ConfigurationItem.RecordIDs.REMOVE_SAMPLE_DATA_TASK_ID);
-      if (schedTask.RunNow)
+      try
       {
-        SampleData sampleData = new SampleData(session);
-        sampleData.Remove();
-        schedTask.FinishRun();
+        ScheduledTask schedTask = session.Settings.GetScheduledTask(ConfigurationItem.RecordIDs.REMOVE_SAMPLE_DATA_TASK_ID);
+        if (schedTask.RunNow)
+        {
+          SampleData sampleData = new SampleData(session);
+          sampleData.Remove();
+          schedTask.FinishRun();
+        }
+      }
+      catch (Exception ex)
+      {
+        MqEventLog.LogError(ex);
       }
     }
 
