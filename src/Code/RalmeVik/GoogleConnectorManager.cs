@@ -66,8 +66,8 @@ namespace RalmeVik
 
         if (mustRun)
         {
-          VIZORWebAPIClient vwebCliet = new VIZORWebAPIClient(_session);
-          vwebCliet.SyncGoogle(false);
+          VIZORWebAPIClient vwebClient = new VIZORWebAPIClient(_session);
+          vwebClient.SyncGoogle(false);
           task.FinishRun();
         }
       }

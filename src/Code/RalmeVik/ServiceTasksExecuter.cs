@@ -24,9 +24,9 @@ namespace RalmeVik
 
           RunApplicationSetupTasks();
           MqCensusSessionCore session = new MqCensusSessionCore();
-          VNLogonInfoFile servieLogonFile = new VNLogonInfoFile(VNLogonInfoFile.GetServiceLogonInfoFile());
-          if (session.OpenTrustedSession(servieLogonFile.User,
-                                         servieLogonFile.CenSessionFile,
+          VNLogonInfoFile serviceLogonFile = new VNLogonInfoFile(VNLogonInfoFile.GetServiceLogonInfoFile());
+          if (session.OpenTrustedSession(serviceLogonFile.User,
+                                         serviceLogonFile.CenSessionFile,
                                          ConfigurationManager.AppSettings["TrustedSessionKey"]))
           {
             RemoveExpiredLogonTokens(session); //no se ha hecho ningun call cuando el servicio inica, hay que inicializar el cache
@@ -265,8 +265,8 @@ namespace RalmeVik
         ScheduledTask schedTask = session.Settings.GetScheduledTask(ConfigurationItem.RecordIDs.DEPRECIATION_CALCULATOR_ID);
         if (schedTask.IsTimeToRun())
         {
-          DepreciationCalculator DepreciationCalculator = new DepreciationCalculator(session);
-          DepreciationCalculator.Calculate();
+          DepreciationCalculator depreciationCalculator = new DepreciationCalculator(session);
+          depreciationCalculator.Calculate();
           schedTask.FinishRun();
         }
       }
