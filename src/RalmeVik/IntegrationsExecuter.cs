@@ -56,9 +56,7 @@ namespace RalmeVik
             try
             {
                 MqCensusSessionCore lSession = new MqCensusSessionCore();
-                string 
-                    lFile = VNLogonInfoFile.GetServiceLogonInfoFile();
-                VNLogonInfoFile lInfo = new VNLogonInfoFile(lFile);
+                VNLogonInfoFile lInfo = new VNLogonInfoFile(VNLogonInfoFile.GetServiceLogonInfoFile());
                 //Open a user session to check.
                 if (lSession.OpenTrustedSession(lInfo.User,
                     lInfo.CenSessionFile,
